@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.IO.Compression;
 using Ellenex.Iolink.AnalyzerProtocol;
-using Iolink.Protocol;
+using Ellenex.Iolink.Protocol;
 
 namespace Ellenex.Iolink.FileHandling
 {

@@ -1,7 +1,6 @@
 using System;
 using Ellenex.Misc;
 using Ellenex.Iolink;
-using Ellenex.Iip;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;

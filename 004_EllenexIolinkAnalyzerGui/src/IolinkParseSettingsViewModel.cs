@@ -23,14 +23,14 @@ namespace Ellenex.IolinkAnalyzer.Gui
             }
             set
             {
-                // Setting false always selects HINTS, so the second radio button maps to HINTS.
+                // Setting false always selects MANUAL, so the second radio button maps to MANUAL.
                 if (value)
                 {
                     _settings.Mode = ParserMode.AUTO;
                 }
                 else
                 {
-                    _settings.Mode = ParserMode.HINTS;
+                    _settings.Mode = ParserMode.MANUAL;
                 }
                 // An empty name refreshes every binding, including IsTextEnabled, which follows
                 // the same mode.

@@ -7,7 +7,7 @@ using Ellenex.Misc;
 namespace Ellenex.IolinkAnalyzer.Gui
 {
     /// <summary>
-    /// Wraps one Isdu as display strings for one ListView row. Zero lengths, a Noop service and an
+    /// Wraps one Isdu as display strings for one ListView row. Zero lengths, NO_SERVICE and an
     /// absent index, subindex or error code show as empty cells.
     /// </summary>
     public class IsduViewModel
@@ -33,7 +33,7 @@ namespace Ellenex.IolinkAnalyzer.Gui
 
         public string IService
         {
-            get { return Isdu.IService == Isdu.Iservice.Noop ? "" : Isdu.IService.ToString(); }
+            get { return Isdu.IService == Isdu.Iservice.NO_SERVICE ? "" : Isdu.IService.ToString(); }
         }
 
         public string IsduLength

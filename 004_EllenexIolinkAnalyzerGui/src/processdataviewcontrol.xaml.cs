@@ -39,7 +39,7 @@ namespace Ellenex.IolinkAnalyzer.Gui
         {
             ProcessDataIn = frame.ProcessDataIn.ByteArrayToHexString((int) frame.ProcessDataInLen);
             ProcessDataOut = frame.ProcessDataOut.ByteArrayToHexString((int) frame.ProcessDataOutLen);
-            ProcessDataValid = (frame.PDValid == PDValid.Valid);
+            ProcessDataValid = (frame.PDValid == PDValid.VALID);
 
             if (frame.ProcessDataInLen != 0)
             {
@@ -63,18 +63,18 @@ namespace Ellenex.IolinkAnalyzer.Gui
             // The PD Out length never affects it.
             if (!ProcessDataInAvailable)
             {
-                SimpleLed.SetState(SimpleLedState.NoSignal);
+                SimpleLed.SetState(SimpleLedState.GRAY);
             }
             else
             {
                 // With PD In present, any PDValid value other than Valid lights the error state.
-                if (frame.PDValid == PDValid.Valid)
+                if (frame.PDValid == PDValid.VALID)
                 {
-                    SimpleLed.SetState(SimpleLedState.Ok);
+                    SimpleLed.SetState(SimpleLedState.GREEN);
                 }
                 else
                 {
-                    SimpleLed.SetState(SimpleLedState.Error);
+                    SimpleLed.SetState(SimpleLedState.RED);
                 }
             }
             // An empty property name tells WPF that every property may have changed, so all
@@ -87,7 +87,7 @@ namespace Ellenex.IolinkAnalyzer.Gui
             ProcessDataIn = "";
             ProcessDataOut = "";
             ProcessDataValid = false;
-            SimpleLed.SetState(SimpleLedState.NoSignal);
+            SimpleLed.SetState(SimpleLedState.GRAY);
             NotifyPropertyChanged(string.Empty);
         }
 

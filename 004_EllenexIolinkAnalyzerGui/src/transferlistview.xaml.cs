@@ -174,17 +174,17 @@ namespace Ellenex.IolinkAnalyzer.Gui
 
         public override bool IsStartup
         {
-            get { return _event.OperateState == OperateState.Startup; }
+            get { return _event.OperateState == OperateState.STARTUP; }
         }
 
         public override bool IsPreoperate
         {
-            get { return _event.OperateState == OperateState.Preoperate; }
+            get { return _event.OperateState == OperateState.PRE_OPERATE; }
         }
 
         public override bool IsOperate
         {
-            get { return _event.OperateState == OperateState.Operate; }
+            get { return _event.OperateState == OperateState.OPERATE; }
         }
 
         public override OperateState OperateState
@@ -273,8 +273,8 @@ namespace Ellenex.IolinkAnalyzer.Gui
             get
             {
                 // Only these two types show a subindex. Every other type leaves the cell empty.
-                if (_transfer.Type == IolinkTransfer.TransferType.DeviceCommand ||
-                    _transfer.Type == IolinkTransfer.TransferType.DataStorageIndex)
+                if (_transfer.Type == IolinkTransfer.TransferType.WRITE_SUBINDEX ||
+                    _transfer.Type == IolinkTransfer.TransferType.READ_SUBINDEX)
                 {
                     return _transfer.Subindex.ToString();
                 }
@@ -297,7 +297,7 @@ namespace Ellenex.IolinkAnalyzer.Gui
         public override bool IsDirectParameter
         {
             // Transfers on the page channel count as direct parameter access.
-            get { return _transfer.Channel == IolinkTransfer.ChannelType.Page; }
+            get { return _transfer.Channel == IolinkTransfer.ChannelType.DIRECT_PARAMETER; }
         }
 
         public override bool IsCommand
@@ -322,17 +322,17 @@ namespace Ellenex.IolinkAnalyzer.Gui
 
         public override bool IsStartup
         {
-            get { return _transfer.OperateState == OperateState.Startup; }
+            get { return _transfer.OperateState == OperateState.STARTUP; }
         }
 
         public override bool IsPreoperate
         {
-            get { return _transfer.OperateState == OperateState.Preoperate; }
+            get { return _transfer.OperateState == OperateState.PRE_OPERATE; }
         }
 
         public override bool IsOperate
         {
-            get { return _transfer.OperateState == OperateState.Operate; }
+            get { return _transfer.OperateState == OperateState.OPERATE; }
         }
 
         public override OperateState OperateState

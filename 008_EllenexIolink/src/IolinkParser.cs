@@ -59,6 +59,17 @@ namespace Ellenex.Iolink
             NotifyPropertyChanged(string.Empty);
         }
 
+        /// <summary>
+        /// A new snapshot of the frame, ISDU and event counts since the last RestartParsing.
+        /// </summary>
+        public IolinkParserStatistics Statistics
+        {
+            get
+            {
+                return new IolinkParserStatistics(_uniqueFrameIdCounter, _uniqueIsduIdCounter, _uniqueEventIdCounter);
+            }
+        }
+
         public void RestartParsing()
         {
             _uniqueFrameIdCounter = 0;

@@ -338,7 +338,15 @@ namespace Ellenex.Iolink
         /// <summary>
         /// Manual method calls needed
         /// </summary>
-        MANUAL = 1
+        MANUAL = 1,
+        /// <summary>
+        /// Capture starts at power-up, so parsing starts in STARTUP
+        /// </summary>
+        POWERUP = 2,
+        /// <summary>
+        /// Mode of a capture file that holds no settings
+        /// </summary>
+        Device = 3
     }
 
 }

@@ -23,7 +23,7 @@ namespace Ellenex.Misc
         /// <param name="arr">Byte array.</param>
         /// <param name="len">Length of the data to covert.</param>
         /// <returns>Hex string.</returns>
-        public static string ByteArrayToHexString(byte[] arr, int len)
+        public static string ByteArrayToHexString(this byte[] arr, int len)
         {
             return ByteArrayToHexString(arr, 0, len);
         }
