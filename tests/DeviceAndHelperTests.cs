@@ -40,6 +40,7 @@ namespace Ellenex.Tests
             terminal.Write(data);
 
             Assert.Equal(data, ReadAtLeast(terminal, 130));
+            Assert.Equal(130, terminal.Statistics.BytesSent);
             Assert.Equal(130, terminal.Statistics.BytesRead);
             Assert.Equal(0, terminal.Statistics.BytesRxBuffer);
             Assert.Equal(0, terminal.Read(new byte[8], 0, 8));

@@ -53,6 +53,24 @@ namespace Ellenex.Tests
         }
 
         [Fact]
+        public void ParseFrame_ShowsTheMastersDeviceIdBesideTheDevicesOwn()
+        {
+            var parser = new IolinkParser(new IolinkParserSettings());
+            var info = new IolinkDeviceInfo();
+
+            info.ParseFrame(Type0(parser, READ | PAGE | 9, 0x65));
+            info.ParseFrame(Type0(parser, READ | PAGE | 10, 0x43));
+            info.ParseFrame(Type0(parser, READ | PAGE | 11, 0x21));
+            info.ParseFrame(Type0(parser, WRITE | PAGE | 9, 0x12));
+            info.ParseFrame(Type0(parser, WRITE | PAGE | 10, 0x34));
+            info.ParseFrame(Type0(parser, WRITE | PAGE | 11, 0x56));
+
+            Assert.True(info.IsDeviceIdOverwritten);
+            Assert.Equal(0x123456, info.DeviceIdMaster);
+            Assert.Equal("M: 1193046 D: 6636321", info.DeviceId.GetAsciiString());
+        }
+
+        [Fact]
         public void ParseFrame_PushesSplitIdsOnlyOnceAllBytesAreRead_AndIgnoresOtherChannels()
         {
             var parser = new IolinkParser(new IolinkParserSettings());

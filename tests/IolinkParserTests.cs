@@ -175,6 +175,7 @@ namespace Ellenex.Tests
             Assert.Null(parser.ParseEvent(Type0(parser, READ | DIAGNOSIS, 0x18)));
             IolinkEvent ev = parser.ParseEvent(Type0(parser, READ | DIAGNOSIS, 0x20));
             Assert.False(ev.IsLegacyType);
+            Assert.Equal(StatusCodeType.TYPE_2, ev.StatusCodeType);
             Assert.Equal("E0 ", ev.ActivatedEvents.ToString());
             Assert.Equal(EventInstance.APPLICATION, ev.Instance);
             Assert.Equal(EventSource.DEVICE, ev.Source);
@@ -184,6 +185,7 @@ namespace Ellenex.Tests
 
             IolinkEvent legacy = parser.ParseEvent(Type0(parser, READ | DIAGNOSIS, 0x05));
             Assert.True(legacy.IsLegacyType);
+            Assert.Equal(StatusCodeType.TYPE_1, legacy.StatusCodeType);
             Assert.Equal(5, legacy.EventCode);
 
             Assert.True(parser.ParseEvent(Type0(parser, WRITE | DIAGNOSIS, 0x00)).IsConfirmation);

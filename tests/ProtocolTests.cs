@@ -22,6 +22,66 @@ namespace Ellenex.Tests
             return messages;
         }
 
+        public static TheoryData<AnalyzerProtocolMessage, byte[]> CommandFrames = new TheoryData<AnalyzerProtocolMessage, byte[]>
+        {
+            { new DeviceInfoRequestMessage(), new byte[] { 0x02, 0x00, 0x1B, 0x02, 0x1B, 0x02, 0x03 } },
+            { new SetModeMessage(SetMode.AUTO), new byte[] { 0x02, 0x00, 0x04, 0x01, 0x05, 0x03 } },
+            { new ResetMessage(), new byte[] { 0x02, 0x00, 0xE1, 0xE1, 0x03 } },
+            { new StartBootloaderMessage(), new byte[] { 0x02, 0x00, 0xE5, 0xE5, 0x03 } },
+            { new DownloadStartMessage(3), new byte[] { 0x02, 0x00, 0x80, 0x1B, 0x03, 0x83, 0x03 } },
+            { new DownloadPackageMessage(0x1234, new byte[] { 0x0D, 0xAA }), new byte[] { 0x02, 0x00, 0x90, 0x34, 0x12, 0x00, 0x00, 0x1B, 0x0D, 0xAA, 0x11, 0x03 } },
+            { new DownloadFinishedMessage(), new byte[] { 0x02, 0x00, 0xA0, 0xA0, 0x03 } },
+            { new StartLogicalBlockMessage(0x1FF), new byte[] { 0x02, 0x00, 0xB0, 0xFF, 0x4F, 0x03 } },
+            { new SetTestModeMessage(SetTestModeMessage.TestMode.LED_TEST, new byte[] { 0x1B }), new byte[] { 0x02, 0x00, 0xE0, 0x1B, 0x03, 0x00, 0x1B, 0x1B, 0xF8, 0x03 } },
+        };
+
+        [Theory]
+        [MemberData(nameof(CommandFrames))]
+        public void CompileMessage_GivesEscapedFrameWithXorChecksum_AgainOnEveryCall(AnalyzerProtocolMessage message, byte[] expected)
+        {
+            Assert.Equal(expected, message.CompileMessage());
+            Assert.Equal(expected, message.CompileMessage());
+        }
+
+        [Fact]
+        public void CompiledFrame_ParsesBackToItsUnescapedPayload()
+        {
+            byte[] frame = new SetTestModeMessage(SetTestModeMessage.TestMode.COMM_TEST, new byte[] { 0x02, 0x0D, 0x1B, 0x03 }).CompileMessage();
+
+            ProtocolRawMessage message = Assert.Single(ParseAll(new Protocol(), frame));
+
+            Assert.Equal(new byte[] { 0xE0, 0x01, 0x00, 0x02, 0x0D, 0x1B, 0x03 }, message.Payload[..message.PayloadLen]);
+            Assert.Equal(0xE0 ^ 0x01 ^ 0x02 ^ 0x0D ^ 0x1B ^ 0x03, frame[^2]);
+        }
+
+        [Fact]
+        public void DeviceInfoMessage_DecodesEveryFieldInOrder()
+        {
+            byte[] payload =
+            {
+                0x20, 0x01,                                     // MsgId, info version
+                0x01, 0x00, 0x00, 0x00,                         // features: firmware download
+                0x02, 0x01, 0x02, 0x03,                         // protocol, firmware 1-2-3
+                0xEF, 0xBE, 0x00, 0x00,                         // unique build number
+                0x03, 0x46, 0x57, 0x00,                         // label "FW"
+                0x04, 0x05, 0x00, 0x00, 0x00, 0x00,             // hardware, site, POST result
+                0x08, 0xBC, 0x9A, 0x78, 0x56, 0x34, 0x12, 0x00, 0x00, // serial number
+                0x04, 0x50, 0x43, 0x30, 0x31,                   // product code "PC01"
+            };
+
+            DeviceInfo info = new DeviceInfoMessage(payload).DeviceInfo;
+
+            Assert.Equal(1, info.DeviceInfoVersion);
+            Assert.Equal(2, info.ProtocolVersion);
+            Assert.Equal(4, info.HardwareVersion);
+            Assert.Equal(5, info.ProductionSite);
+            Assert.Equal("1234-5678-9ABC", info.SerialNumberString);
+            Assert.Equal("1-2-3", info.FirmwareVersionString);
+            Assert.Equal("FW 1-2-3:BEEF 1234-5678-9ABC", info.SummaryString);
+            Assert.True(info.CanDownloadFirmware);
+            Assert.Equal("PC01", info.PCode);
+        }
+
         [Fact]
         public void ParseByte_SkipsNoise_DropsAbortedFrame_AndUnescapesPayload()
         {

@@ -111,6 +111,7 @@ namespace Ellenex.Tests
 
             var listed = new IolinkEventViewModel(ev);
             Assert.Equal("1820", listed.EventCode);
+            Assert.Equal("TYPE_2", listed.StatusCodeType);
             Assert.Equal("E0 ", listed.ActivatedEvents);
             Assert.Equal("APPLICATION", listed.Instance);
             Assert.Equal("False", listed.IsLegacyType);

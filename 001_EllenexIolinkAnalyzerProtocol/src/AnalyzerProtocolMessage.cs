@@ -261,6 +261,8 @@ namespace Ellenex.Iolink.AnalyzerProtocol
 		/// <param name="u8_Byte">byte to add</param>
 		protected void ChecksumAdd(byte u8_Byte)
 		{
+			// XOR, so feeding the checksum itself back in leaves it at 0 for the next frame.
+			Checksum ^= u8_Byte;
 		}
 		#endregion
 	}

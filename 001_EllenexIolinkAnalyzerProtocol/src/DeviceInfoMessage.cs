@@ -159,9 +159,7 @@ namespace Ellenex.Iolink.AnalyzerProtocol
 			int snLength = ParseUint8(payload, pos++);
 			// The serial number is always read as 8 bytes at pos, whatever snLength says.
 			DeviceInfo.SerialNumber = (UInt64) ParseUint64(payload, pos);
-			pos += 8;
-			// After the 8 fixed bytes, a further snLength bytes are skipped. So with snLength 8,
-			// the serial field spans 16 bytes.
+			// The position moves past the serial number by its length byte.
 			pos += snLength;
 
 			int pCodeLength = ParseUint8(payload, pos++);

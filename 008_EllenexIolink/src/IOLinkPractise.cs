@@ -489,6 +489,7 @@ namespace Ellenex.Iolink
                             {
                                 // We got a new style Event (starting at event qualifier byte, see below)
                                 currentEvent.IsLegacyType = false;
+                                currentEvent.StatusCodeType = StatusCodeType.TYPE_2;
                                 // Bit 7 set marks the new format; the low five bits of this same
                                 // byte then say which events are active.
                                 currentEvent.ActivatedEvents = new ActivatedEvents(b);
@@ -498,6 +499,7 @@ namespace Ellenex.Iolink
                             {
                                 // We got a legacy Event (directly finsihing event structure here)
                                 currentEvent.IsLegacyType = true;
+                                currentEvent.StatusCodeType = StatusCodeType.TYPE_1;
                                 // Legacy events carry only the low five bits as code, and the
                                 // event finishes within this single frame.
                                 currentEvent.EventCode = (ushort)(b & 0x1F);

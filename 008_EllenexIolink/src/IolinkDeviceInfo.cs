@@ -313,7 +313,7 @@ namespace Ellenex.Iolink
                 DeviceIdMaster &= ~0x0000ff; // Clear
                 DeviceIdMaster |= frame.OnRequestData[0];
                 IsDeviceIdMaster3Set = true;
-                DeviceId.SetValueByMaster(_deviceId);
+                DeviceId.SetValueByMaster(DeviceIdMaster);
             }
 
             // FunctionId msb read

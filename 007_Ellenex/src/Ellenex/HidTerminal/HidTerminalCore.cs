@@ -240,9 +240,8 @@ namespace Ellenex.HidTerminal
 
                     if (_device.Write(outBuffer))
                     {
-                        // Adds the whole count once per successful chunk, so a multi-chunk write
-                        // is counted several times.
-                        Statistics.AddSent(count);
+                        // Each successful chunk adds its own payload length.
+                        Statistics.AddSent(len);
                     }
                 }
             }
