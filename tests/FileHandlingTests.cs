@@ -30,7 +30,7 @@ namespace Ellenex.Tests
         [Fact]
         public void StoreCaptureFile_ThenLoad_GivesSettingsFramesAndHeaderBack()
         {
-            string path = Path.Combine(_folder, "capture.iolz");
+            string path = Path.Combine(_folder, "capture.xml.gz");
             var settings = new IolinkParserSettings();
             settings.Mode = ParserMode.MANUAL;
             settings.FrameParserSettings.PDInLenOperate = 4;
@@ -81,7 +81,7 @@ namespace Ellenex.Tests
         [Fact]
         public void LoadedFileWithoutSettings_GivesDeviceMode()
         {
-            string path = Path.Combine(_folder, "nosettings.iolz");
+            string path = Path.Combine(_folder, "nosettings.xml.gz");
             var capture = new CaptureFileXml(Frames());
             capture.ParseSettings = null;
             capture.WriteXmlZipped(path);
