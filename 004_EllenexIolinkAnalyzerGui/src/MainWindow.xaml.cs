@@ -88,6 +88,11 @@ namespace Ellenex.IolinkAnalyzer.Gui
             log("Disconnected");
         }
 
+        private void window_Closed(object sender, EventArgs e)
+        {
+            disconnect();
+        }
+
         private void disconnect()
         {
             _receiveTimer.Stop();
