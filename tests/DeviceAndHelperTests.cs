@@ -68,18 +68,30 @@ namespace Ellenex.Tests
         [Fact]
         public void LoggerConsole_AddItem_KeepsItemAppendsLineAndNotifies()
         {
-            var console = new LoggerConsole();
-            var changed = new List<string>();
-            console.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
-            var item = new LoggerConsoleItem(1, "connected");
+            // A zone off GMT, so that local time shown as GMT stands out.
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var console = new LoggerConsole();
+                var changed = new List<string>();
+                console.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+                var item = new LoggerConsoleItem(1, "connected");
 
-            console.AddItem(item);
-            console.AddItem(new LoggerConsoleItem(2, "started"));
+                console.AddItem(item);
+                console.AddItem(new LoggerConsoleItem(2, "started"));
 
-            Assert.Same(item, console.Items[0]);
-            Assert.StartsWith(item.Timestamp.ToString("R") + "\tconnected" + Environment.NewLine, console.TextLog);
-            Assert.EndsWith("\tstarted" + Environment.NewLine, console.TextLog);
-            Assert.Equal(new[] { "TextLog", "TextLog" }, changed);
+                Assert.Same(item, console.Items[0]);
+                Assert.StartsWith(item.Timestamp.ToUniversalTime().ToString("R") + "\tconnected" + Environment.NewLine, console.TextLog);
+                Assert.EndsWith("\tstarted" + Environment.NewLine, console.TextLog);
+                Assert.Equal(new[] { "TextLog", "TextLog" }, changed);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

@@ -38,6 +38,7 @@ namespace Ellenex.Tests
             Assert.True(info.PdInDescriptor.GetBoolValue());
             Assert.Equal("8 bits", info.PdOutDescriptor.GetAsciiString());
             Assert.False(info.PdOutDescriptor.GetBoolValue());
+            Assert.Equal(1, PdDescriptor.ParseDescriptorByte(false, 0x08).ByteSize);
             Assert.Equal("4660", info.VendorId.GetAsciiString());
             Assert.Equal("1193046", info.DeviceId.GetAsciiString());
             Assert.True(info.IsFunctionIdSet);

@@ -42,6 +42,18 @@ namespace Ellenex.Tests
             Assert.Equal(1u, frame.OnRequestDataLen);
             Assert.Equal(2u, frame.ProcessDataInLen);
             Assert.False(frame.IsDeviceChecksumCorrect);
+
+            // In OPERATE a TYPE_1 frame takes the configured PD-Out length, none by default.
+            frame = parser.ParseRawFrame(Raw(0x80, 0x40, 0x11, 0x22, 0x33, 0x00));
+            Assert.Equal(0u, frame.ProcessDataOutLen);
+            Assert.Equal(0x11, frame.OnRequestData[0]);
+            Assert.Equal(new byte[] { 0x22, 0x33 }, frame.ProcessDataIn.Take(2));
+
+            // Eight bits in bit mode fit in one byte.
+            parser.ParseRawFrame(Raw(CapabilityRead));
+            Type0(parser, READ | PAGE | 5, 0x08);
+            Type0(parser, READ | PAGE | 6, 0x00);
+            Assert.Equal(1u, parser.ParseRawFrame(Raw(Type2ProcessRead)).ProcessDataInLen);
         }
 
         [Fact]

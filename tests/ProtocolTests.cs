@@ -83,19 +83,23 @@ namespace Ellenex.Tests
         }
 
         [Fact]
-        public void ParseByte_SkipsNoise_DropsAbortedFrame_AndUnescapesPayload()
+        public void ParseByte_SkipsNoise_DropsAbortedAndCorruptFrames_AndUnescapesPayload()
         {
             var protocol = new Protocol();
 
             var messages = ParseAll(protocol,
                 0x55, 0x03,                               // noise before STX
                 0x02, 0x00, 0x70, 0x02,                   // frame aborted by a bare STX
+                0x02, 0x00, 0x20, 0x1B, 0x02, 0x06, 0x27, 0x03, // payload not matching its checksum
                 0x02, 0x00, 0x20, 0x1B, 0x02, 0x05, 0x27, 0x03);
 
             ProtocolRawMessage message = Assert.Single(messages);
             Assert.Equal(3, message.PayloadLen);
             Assert.Equal(new byte[] { 0x20, 0x02, 0x05 }, message.Payload[..3]);
             Assert.Equal(MsgId.DEVICE_INFO, (MsgId)message.Payload[0]);
+
+            ProtocolRawMessage confirm = Assert.Single(ParseAll(protocol, 0x02, 0x00, 0x09, 0x09, 0x03));
+            Assert.Equal(MsgId.DOWNLOAD_PACKET_CONFIRM, (MsgId)confirm.Payload[0]);
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace Ellenex.Iolink.AnalyzerProtocol
 		STATE_REPORT            = 0x70,
 		SET_TEST_MODE           = 0xE0,
 		DOWNLOAD_START_CONFIRM  = 0x08,
-		DOWNLOAD_PACKET_CONFIRM = 0x90,
+		DOWNLOAD_PACKET_CONFIRM = 0x09,
 		DOWNLOAD_FINISHED_CONFIRM = 0x0A,
 		SET_MODE_CONFIRM        = 0x40,
 		RESET                   = 0xE1,

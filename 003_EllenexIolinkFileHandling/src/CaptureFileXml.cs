@@ -76,14 +76,14 @@ namespace Ellenex.Iolink.FileHandling
         }
 
         /// <summary>
-        /// Expects gzip-compressed XML as produced by WriteXmlZipped. The file stays open if
-        /// deserialization throws, because the close only runs on success.
+        /// Expects gzip-compressed XML as produced by WriteXmlZipped. The file is closed even if
+        /// deserialization throws.
         /// </summary>
         public static CaptureFileXml ReadXml(string filename)
         {
             CaptureFileXml cap = null;
             XmlSerializer xSer = new XmlSerializer(typeof(CaptureFileXml));
-            FileStream stream = new FileStream(filename, FileMode.Open, System.IO.FileAccess.Read);
+            using FileStream stream = new FileStream(filename, FileMode.Open, System.IO.FileAccess.Read);
             GZipStream gzStream = new GZipStream(stream, CompressionMode.Decompress);
             StreamReader reader = new StreamReader(gzStream);
             cap = (CaptureFileXml)xSer.Deserialize(reader);

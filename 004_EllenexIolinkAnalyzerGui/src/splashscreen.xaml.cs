@@ -56,6 +56,10 @@ namespace Ellenex.IolinkAnalyzer.Gui
             {
                 var assembly = Assembly.GetEntryAssembly();
                 var myfileVersion = FileVersionInfo.GetVersionInfo(assembly.Location);
+                if (!myfileVersion.IsDebug)
+                {
+                    return Visibility.Hidden;
+                }
                 return Visibility.Visible;
             }
             set { }

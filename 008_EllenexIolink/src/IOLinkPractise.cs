@@ -92,15 +92,15 @@ namespace Ellenex.Iolink
             }
             else if (isByte == false)
             {
-                // Size smaller than 1 byte
-                if (dirSize <= 7)
+                // Size up to 1 byte
+                if (dirSize <= 8)
                 {
-                    // Up to seven bits still take one whole byte.
+                    // Up to eight bits still take one whole byte.
                     sizeByte = 1;
                 }
                 else
-                {   // Larger than 7 bits
-                    // Codes 8-31 mean that many bits, which take two bytes.
+                {   // Larger than 8 bits
+                    // Codes 9-31 mean that many bits, which take two bytes.
                     sizeByte = 2;
                 }
                 sizeBits = dirSize;

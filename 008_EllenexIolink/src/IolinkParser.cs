@@ -382,7 +382,7 @@ namespace Ellenex.Iolink
                 {
                     pdLen = 0;
                 }
-                else if (pdBytes <= 7)
+                else if (pdBytes <= 8)
                 {
                     pdLen = 1;
                 }

@@ -11,12 +11,11 @@ namespace Ellenex.Iolink
     {
         ParserMode _parserMode;
         bool _keepAllFrames;
+        IolinkFrameParserSettings _frameParserSettings;
 
         public IolinkParserSettings()
         {
             FrameParserSettings = new IolinkFrameParserSettings();
-            // Nested changes are forwarded so listeners see them as changes of this object.
-            FrameParserSettings.PropertyChanged += propertyChangedHandler;
         }
 
         private void propertyChangedHandler(object sender, PropertyChangedEventArgs e)
@@ -53,7 +52,21 @@ namespace Ellenex.Iolink
             }
         }
 
-        public IolinkFrameParserSettings FrameParserSettings { get; set; }
+        public IolinkFrameParserSettings FrameParserSettings
+        {
+            get
+            {
+                return _frameParserSettings;
+            }
+
+            set
+            {
+                // Nested changes are forwarded so listeners see them as changes of this object.
+                _frameParserSettings?.PropertyChanged -= propertyChangedHandler;
+                _frameParserSettings = value;
+                _frameParserSettings?.PropertyChanged += propertyChangedHandler;
+            }
+        }
 
         #region INotifyPropertyChanged
         public event PropertyChangedEventHandler PropertyChanged;

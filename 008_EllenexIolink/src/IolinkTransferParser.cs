@@ -92,9 +92,11 @@ namespace Ellenex.Iolink
                         switch(isdu.Type)
                         {
                             // A new request or IDLE while waiting for a response drops the pending
-                            // request without reporting it, and the new request is not started
-                            // either.
+                            // request without reporting it; a new request is then started as from
+                            // IDLE.
                             case Isdu.IsduType.REQUEST:
+                                _parserState = parserState.IDLE;
+                                return ParseIsdu(isdu);
                             case Isdu.IsduType.IDLE:
                                 _parserState = parserState.IDLE;
                                 break;

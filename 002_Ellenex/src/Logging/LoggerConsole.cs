@@ -88,9 +88,9 @@ namespace Ellenex.Logging
         {
             string output = "";
 
-            // "R" is the RFC 1123 pattern, which labels the time GMT without converting it, so a
-            // local DateTime.Now is shown with a GMT suffix.
-            output += item.Timestamp.ToString("R");
+            // "R" is the RFC 1123 pattern, which labels the time GMT without converting it, so the
+            // local time is converted to UTC first.
+            output += item.Timestamp.ToUniversalTime().ToString("R");
             output += "\t";
             output += item.Message;
             output += Environment.NewLine;

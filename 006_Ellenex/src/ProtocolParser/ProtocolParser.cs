@@ -58,7 +58,7 @@ namespace Ellenex.ProtocolParser
         /// <summary>
         /// Feeds one byte into the frame state machine and returns a copy of the payload when that
         /// byte completes a frame, else null. A completed frame is also dropped (null) when its
-        /// payload is empty or longer than the message buffer.
+        /// checksum does not match or its payload is empty or longer than the message buffer.
         /// </summary>
         public ProtocolRawMessage ParseByte(byte b)
         {
@@ -164,14 +164,17 @@ namespace Ellenex.ProtocolParser
                         {
                             // The byte before ETX is the checksum, so it is kept aside rather than
                             // stored; a frame of STX, seq, A, B, C, ETX yields payload A, B and
-                            // checksum C.
+                            // checksum C, and is only returned when C is the XOR of seq, A and B.
                             if (u8_Byte == u8_ETX)
                             {
                                 // finished receiving payload
                                 s_ParseData.u8_Checksum = s_ParseData.u8_PreviousByte;
 
                                 s_ParseData.e_ParseState = e_ParseState_t.e_PARSE_STATE_IDLE;
-                                u32_PayloadLen = (UInt32)(s_ParseData.u8_PayloadLen);
+                                if ((s_ParseData.u8_ChecksumCalculated ^ s_ParseData.u8_SeqNr) == s_ParseData.u8_Checksum)
+                                {
+                                    u32_PayloadLen = (UInt32)(s_ParseData.u8_PayloadLen);
+                                }
                             }
                             else
                             {
@@ -181,6 +184,7 @@ namespace Ellenex.ProtocolParser
                                 if (!s_ParseData.b_FirstByte)
                                 {
                                     s_ParseData.pau8_PayloadBuffer[s_ParseData.u8_PayloadLen] = s_ParseData.u8_PreviousByte;
+                                    s_ParseData.u8_ChecksumCalculated ^= s_ParseData.u8_PreviousByte;
                                     s_ParseData.u8_PayloadLen++;
                                 }
                                 else
@@ -212,6 +216,7 @@ namespace Ellenex.ProtocolParser
                     if (!s_ParseData.b_FirstByte)
                     {
                         s_ParseData.pau8_PayloadBuffer[s_ParseData.u8_PayloadLen] = s_ParseData.u8_PreviousByte;
+                        s_ParseData.u8_ChecksumCalculated ^= s_ParseData.u8_PreviousByte;
                         s_ParseData.u8_PayloadLen++;
                     }
                     else
