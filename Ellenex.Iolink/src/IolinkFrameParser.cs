@@ -24,7 +24,7 @@ namespace Ellenex.Iolink
 
 		private int pdOutLenCurrent;
 
-		private int odLenCurent;
+		private int odLenCurrent;
 
 		private IolinkFrameParserSettings _settings = new IolinkFrameParserSettings();
 
@@ -54,10 +54,10 @@ namespace Ellenex.Iolink
 
 		public void RestartParsing()
 		{
-			pdInPtr = 0u;
-			pdOutPtr = 0u;
-			odPtr = 0u;
-			rawDataPtr = 0u;
+			pdInPtr = 0;
+			pdOutPtr = 0;
+			odPtr = 0;
+			rawDataPtr = 0;
 			parseState = ParseState.FC;
 		}
 
@@ -117,12 +117,12 @@ namespace Ellenex.Iolink
 		/// </summary>
 		public Frame ParseByte(byte b)
 		{
-			bool flag = false;
+			bool isFrameDone = false;
 			switch (parseState)
 			{
 			case ParseState.FC:
 				currentFrame = new Frame();
-				rawDataPtr = 0u;
+				rawDataPtr = 0;
 				currentFrame.RawBytes[rawDataPtr++] = b;
 				// Bit 7 gives the access direction, bits 6-5 the channel and bits 4-0 the address.
 				// For example, 0xA3 is a read on PAGE at address 3.
@@ -175,34 +175,34 @@ namespace Ellenex.Iolink
 				}
 				// Bits 7-6 give the sequence type and bits 5-0 the checksum the master sent.
 				currentFrame.MasterChecksum = (uint)(b & 0x3F);
-				pdOutPtr = 0u;
-				odPtr = 0u;
-				pdInPtr = 0u;
+				pdOutPtr = 0;
+				odPtr = 0;
+				pdInPtr = 0;
 				// The lengths fixed here decide how many following bytes each later state takes.
 				if (currentFrame.MSequenceType == MSequenceType.TYPE_0)
 				{
 					pdOutLenCurrent = 0;
 					pdInLenCurrent = 0;
-					odLenCurent = 1;
+					odLenCurrent = 1;
 				}
 				else if (currentFrame.MSequenceType == MSequenceType.TYPE_1)
 				{
 					if (operateState == OperateState.PRE_OPERATE)
 					{
-						odLenCurent = _settings.ODLenPreOperate;
+						odLenCurrent = _settings.ODLenPreOperate;
 						pdOutLenCurrent = 0;
 						pdInLenCurrent = 0;
 					}
 					else if (operateState == OperateState.OPERATE)
 					{
-						odLenCurent = _settings.ODLenOperate;
+						odLenCurrent = _settings.ODLenOperate;
 						pdOutLenCurrent = _settings.PDOutLenOperate;
 						pdInLenCurrent = _settings.PDInLenOperate;
 					}
 				}
 				else if (currentFrame.MSequenceType == MSequenceType.TYPE_2 && (operateState == OperateState.OPERATE || operateState == OperateState.FALLBACK))
 				{
-					odLenCurent = _settings.ODLenOperate;
+					odLenCurrent = _settings.ODLenOperate;
 					pdOutLenCurrent = _settings.PDOutLenOperate;
 					pdInLenCurrent = _settings.PDInLenOperate;
 				}
@@ -210,13 +210,13 @@ namespace Ellenex.Iolink
 				{
 					parseState = ParseState.PD_OUT;
 				}
-				else if (odLenCurent > 0)
+				else if (odLenCurrent > 0)
 				{
 					// On a read the master's part ends at CKT, so its checksum can be computed
 					// here. On a write it is computed after the OD bytes.
 					if (currentFrame.AccessType == AccessType.ACCESS_READ)
 					{
-						currentFrame.MasterChecksumCalculated = calcChecksum(currentFrame.RawBytes, 0u, rawDataPtr, master: true);
+						currentFrame.MasterChecksumCalculated = calcChecksum(currentFrame.RawBytes, 0, rawDataPtr, master: true);
 						parseState = ParseState.OD_READ;
 					}
 					else
@@ -240,7 +240,7 @@ namespace Ellenex.Iolink
 				else
 				{
 					currentFrame.ParsingError = true;
-					flag = true;
+					isFrameDone = true;
 					RestartParsing();
 					break;
 				}
@@ -251,14 +251,14 @@ namespace Ellenex.Iolink
 				else
 				{
 					currentFrame.ParsingError = true;
-					flag = true;
+					isFrameDone = true;
 					RestartParsing();
 					break;
 				}
 				odPtr++;
-				if (odPtr >= odLenCurent)
+				if (odPtr >= odLenCurrent)
 				{
-					currentFrame.OnRequestDataLen = (uint)odLenCurent;
+					currentFrame.OnRequestDataLen = (uint)odLenCurrent;
 					if (pdInLenCurrent > 0)
 					{
 						parseState = ParseState.PD_IN;
@@ -273,10 +273,10 @@ namespace Ellenex.Iolink
 				currentFrame.RawBytes[rawDataPtr++] = b;
 				currentFrame.OnRequestData[odPtr] = b;
 				odPtr++;
-				if (odPtr >= odLenCurent)
+				if (odPtr >= odLenCurrent)
 				{
-					currentFrame.OnRequestDataLen = (uint)odLenCurent;
-					currentFrame.MasterChecksumCalculated = calcChecksum(currentFrame.RawBytes, 0u, rawDataPtr, master: true);
+					currentFrame.OnRequestDataLen = (uint)odLenCurrent;
+					currentFrame.MasterChecksumCalculated = calcChecksum(currentFrame.RawBytes, 0, rawDataPtr, master: true);
 					if (pdInLenCurrent > 0)
 					{
 						parseState = ParseState.PD_IN;
@@ -296,7 +296,7 @@ namespace Ellenex.Iolink
 					currentFrame.ProcessDataOutLen = (uint)pdOutLenCurrent;
 					if (currentFrame.AccessType == AccessType.ACCESS_READ)
 					{
-						currentFrame.MasterChecksumCalculated = calcChecksum(currentFrame.RawBytes, 0u, rawDataPtr, master: true);
+						currentFrame.MasterChecksumCalculated = calcChecksum(currentFrame.RawBytes, 0, rawDataPtr, master: true);
 						parseState = ParseState.OD_READ;
 					}
 					else
@@ -323,15 +323,15 @@ namespace Ellenex.Iolink
 				currentFrame.DeviceChecksum = (uint)(b & 0x3F);
 				// The device checksum covers FC, CKT and PD out only for a write. For a read, the
 				// OD bytes come from the device and stay in the range.
-				uint start = 0u;
+				uint start = 0;
 				start += 2;
 				start += (uint)pdOutLenCurrent;
 				if (currentFrame.AccessType == AccessType.ACCESS_WRITE)
 				{
-					start += (uint)odLenCurent;
+					start += (uint)odLenCurrent;
 				}
 				currentFrame.DeviceChecksumCalculated = calcChecksum(currentFrame.RawBytes, start, rawDataPtr - start, master: false);
-				if (((int)b & 0x80) >> 7 != 0)
+				if ((b & 0x80) >> 7 != 0)
 				{
 					currentFrame.EventFlag = EventFlag.SET;
 				}
@@ -339,7 +339,7 @@ namespace Ellenex.Iolink
 				{
 					currentFrame.EventFlag = EventFlag.NONE;
 				}
-				if (((int)b & 0x40) >> 6 != 0)
+				if ((b & 0x40) >> 6 != 0)
 				{
 					currentFrame.PDValid = PDValid.INVALID;
 				}
@@ -348,12 +348,12 @@ namespace Ellenex.Iolink
 					currentFrame.PDValid = PDValid.VALID;
 				}
 				currentFrame.RawDataLen = rawDataPtr;
-				flag = true;
+				isFrameDone = true;
 				parseState = ParseState.FC;
 				break;
 			}
 			}
-			if (flag)
+			if (isFrameDone)
 			{
 				return currentFrame;
 			}
@@ -371,47 +371,47 @@ namespace Ellenex.Iolink
 			// Returns 0 when the last byte of the range would lie past the array.
 			if ((long)(start - 1ul + len) >= bytes.Length)
 			{
-				return 0u;
+				return 0;
 			}
-			uint num;
+			uint topBits;
 			if (master)
 			{
-				num = (uint)(bytes[start + 1] & 0xC0);
+				topBits = (uint)(bytes[start + 1] & 0xC0);
 			}
 			else
 			{
-				num = (uint)(bytes[start + len - 1] & 0xC0);
+				topBits = (uint)(bytes[start + len - 1] & 0xC0);
 			}
-			uint num2 = 82u;
+			uint checksum8 = 0x52;
 			if (master)
 			{
-				for (uint num3 = start; num3 < start + len; num3++)
+				for (uint i = start; i < start + len; i++)
 				{
-					if (num3 != start + 1)
+					if (i != start + 1)
 					{
-						num2 ^= bytes[num3];
+						checksum8 ^= bytes[i];
 					}
 				}
 			}
 			else
 			{
-				for (uint num4 = start; num4 < start + len - 1; num4++)
+				for (uint i = start; i < start + len - 1; i++)
 				{
-					num2 ^= bytes[num4];
+					checksum8 ^= bytes[i];
 				}
 			}
-			num2 ^= num;
+			checksum8 ^= topBits;
 			// Folds 8 bits into 6. Bits 0-3 are the XOR of each adjacent bit pair, bit 4 is the
 			// XOR of the even bits and bit 5 the XOR of the odd bits. For example, 0x03 gives
 			// 0x30.
-			uint num5 = 0u;
-			num5 += ((num2 & 1) ^ ((num2 & 2) >> 1)) << 0;
-			num5 += (((num2 & 4) >> 2) ^ ((num2 & 8) >> 3)) << 1;
-			num5 += (((num2 & 0x10) >> 4) ^ ((num2 & 0x20) >> 5)) << 2;
-			num5 += (((num2 & 0x40) >> 6) ^ ((num2 & 0x80) >> 7)) << 3;
-			num5 += ((num2 & 1) ^ ((num2 & 4) >> 2) ^ ((num2 & 0x10) >> 4) ^ ((num2 & 0x40) >> 6)) << 4;
-			num5 += (((num2 & 2) >> 1) ^ ((num2 & 8) >> 3) ^ ((num2 & 0x20) >> 5) ^ ((num2 & 0x80) >> 7)) << 5;
-			return (byte)num5;
+			uint checksum6 = 0;
+			checksum6 += ((checksum8 & 1) ^ ((checksum8 & 2) >> 1)) << 0;
+			checksum6 += (((checksum8 & 4) >> 2) ^ ((checksum8 & 8) >> 3)) << 1;
+			checksum6 += (((checksum8 & 0x10) >> 4) ^ ((checksum8 & 0x20) >> 5)) << 2;
+			checksum6 += (((checksum8 & 0x40) >> 6) ^ ((checksum8 & 0x80) >> 7)) << 3;
+			checksum6 += ((checksum8 & 1) ^ ((checksum8 & 4) >> 2) ^ ((checksum8 & 0x10) >> 4) ^ ((checksum8 & 0x40) >> 6)) << 4;
+			checksum6 += (((checksum8 & 2) >> 1) ^ ((checksum8 & 8) >> 3) ^ ((checksum8 & 0x20) >> 5) ^ ((checksum8 & 0x80) >> 7)) << 5;
+			return checksum6;
 		}
 
 		private void NotifyPropertyChanged([CallerMemberName] string propertyName = "")
