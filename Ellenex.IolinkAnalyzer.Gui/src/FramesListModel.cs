@@ -111,7 +111,7 @@ namespace Ellenex.IolinkAnalyzer.Gui
         public string DeviceChecksumCalculated { get { return Frame.DeviceChecksumCalculated.ToString(); } }
         public string RawData { get { return ByteArrayConverter.ByteArrayToHexString(Frame.RawBytes, (int)Frame.RawDataLen); } }
 
-        public Boolean IsDeviceChecskumCorrect
+        public Boolean IsDeviceChecksumCorrect
         {
             get {
                 return Frame.IsDeviceChecksumCorrect;

@@ -15,7 +15,7 @@ namespace Ellenex.Misc
         public void AddAsync(T obj)
         {
             Dispatcher dispatcher = Application.Current.Dispatcher;
-            AddObjDelegate dlgAddObj = new AddObjDelegate(AddIsduHandler);
+            AddObjDelegate dlgAddObj = new AddObjDelegate(AddObjHandler);
 
             dispatcher.BeginInvoke(dlgAddObj, obj );
         }
@@ -32,7 +32,7 @@ namespace Ellenex.Misc
             Clear();
         }
 
-        private void AddIsduHandler(T obj)
+        private void AddObjHandler(T obj)
         {
             // New items go to index 0, so the list shows the newest entry first.
             Insert(0, obj); // Insert at the top of the list for better visibility

@@ -17,7 +17,7 @@ namespace Ellenex.ProtocolParser
             public byte                 u8_Checksum;
             public byte                 u8_PreviousByte;
             public byte                 u8_PayloadLen;
-            public UInt32               u8_PayloadBufferLen;
+            public UInt32               u32_PayloadBufferLen;
             public byte[]               pau8_PayloadBuffer;
             public bool                 b_FirstByte;
         }
@@ -44,7 +44,7 @@ namespace Ellenex.ProtocolParser
             // The buffer is far larger than the payload limit checked while parsing, so that limit
             // is the one that applies.
             s_ParseData.pau8_PayloadBuffer = new byte[1048576];
-            s_ParseData.u8_PayloadBufferLen = (UInt32)(s_ParseData.pau8_PayloadBuffer.Length);
+            s_ParseData.u32_PayloadBufferLen = (UInt32)(s_ParseData.pau8_PayloadBuffer.Length);
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace Ellenex.ProtocolParser
                                 // Reaching the payload limit (201 bytes) abandons the frame and
                                 // drops back to idle instead of returning it.
                                 if ((s_ParseData.u8_PayloadLen >= PROTOCOL_MAX_PAYLOAD_LEN) ||
-                                    (s_ParseData.u8_PayloadLen >= s_ParseData.u8_PayloadBufferLen))
+                                    (s_ParseData.u8_PayloadLen >= s_ParseData.u32_PayloadBufferLen))
                                 {
                                     s_ParseData.e_ParseState = e_ParseState_t.e_PARSE_STATE_IDLE;
                                 }
@@ -225,7 +225,7 @@ namespace Ellenex.ProtocolParser
                     }
 
                     if ((s_ParseData.u8_PayloadLen >= PROTOCOL_MAX_PAYLOAD_LEN) ||
-                        (s_ParseData.u8_PayloadLen >= s_ParseData.u8_PayloadBufferLen))
+                        (s_ParseData.u8_PayloadLen >= s_ParseData.u32_PayloadBufferLen))
                     {
                         s_ParseData.e_ParseState = e_ParseState_t.e_PARSE_STATE_IDLE;
                     }
