@@ -158,7 +158,7 @@ namespace Ellenex.Iolink.AnalyzerProtocol
 
 			int snLength = ParseUint8(payload, pos++);
 			// The serial number is always read as 8 bytes at pos, whatever snLength says.
-			DeviceInfo.SerialNumber = (UInt64) ParseUint64(payload, pos);
+			DeviceInfo.SerialNumber = ParseUint64(payload, pos);
 			// The position moves past the serial number by its length byte.
 			pos += snLength;
 

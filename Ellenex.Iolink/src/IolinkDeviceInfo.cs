@@ -215,8 +215,8 @@ namespace Ellenex.Iolink
             {
                 // Takes bits 5-4 and bits 3-1 of the byte. Example: 0x3A gives 3 for PreOperate
                 // and 5 for Operate.
-                PreOperateMSequenceCapabilityCode.SetValueByCom((frame.OnRequestData[0] & 48) >> 4);
-                OperateMSequenceCapabilityCode.SetValueByCom((frame.OnRequestData[0] & 14) >> 1);
+                PreOperateMSequenceCapabilityCode.SetValueByCom((frame.OnRequestData[0] & 0x30) >> 4);
+                OperateMSequenceCapabilityCode.SetValueByCom((frame.OnRequestData[0] & 0x0E) >> 1);
             }
 
             // RevisionId read

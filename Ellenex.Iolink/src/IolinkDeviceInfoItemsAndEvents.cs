@@ -84,7 +84,7 @@ namespace Ellenex.Iolink
             dsc.IsPdIn = isPdInDescriptor;
 
             // No data
-            if ((od & 0x1F) == 0x00)
+            if (dirSize == 0x00)
             {
                 sizeVariable = 0;
                 sizeByte = 0;

@@ -166,7 +166,7 @@ namespace Ellenex.Iolink
                             }
 
                         case parserState.ERROR_CODE_FIRST_BYTE:
-                            currentIsdu.ErrorCode = (int)(b);
+                            currentIsdu.ErrorCode = b;
                             currentIsdu.RawData[rawDataPtr++] = b;
                             overheadLen++;
                             state = parserState.ERROR_CODE_SECOND_BYTE;
@@ -175,7 +175,7 @@ namespace Ellenex.Iolink
                         case parserState.ERROR_CODE_SECOND_BYTE:
                             // Error code is big-endian, e.g. bytes 0x80, 0x11 give 0x8011.
                             currentIsdu.ErrorCode <<= 8;
-                            currentIsdu.ErrorCode += (int)(b);
+                            currentIsdu.ErrorCode += b;
                             currentIsdu.RawData[rawDataPtr++] = b;
                             overheadLen++;
                             state = parserState.CHKPDU;
@@ -183,7 +183,7 @@ namespace Ellenex.Iolink
 
 
                         case parserState.EXT_LEN:
-                            currentIsdu.IsduLength = (int)b;
+                            currentIsdu.IsduLength = b;
                             currentIsdu.RawData[rawDataPtr++] = b;
                             overheadLen++;
                             // Only a positive read response goes straight to data; a negative
@@ -207,22 +207,22 @@ namespace Ellenex.Iolink
                             switch (currentIsdu.IService)
                             {
                                 case Isdu.Iservice.READ_REQUEST_INDEX8:
-                                    currentIsdu.Index = (int)(b);
+                                    currentIsdu.Index = b;
                                     state = parserState.CHKPDU;
                                     break;
                                 case Isdu.Iservice.WRITE_REQUEST_INDEX8:
-                                    currentIsdu.Index = (int)(b);
+                                    currentIsdu.Index = b;
                                     state = parserState.DATA;
                                     break;
                                 case Isdu.Iservice.READ_REQUEST_INDEX8_SUBINDEX:
                                 case Isdu.Iservice.WRITE_REQUEST_INDEX8_SUBINDEX:
 
-                                    currentIsdu.Index = (int)(b);
+                                    currentIsdu.Index = b;
                                     state = parserState.SUBINDEX;
                                     break;
                                 case Isdu.Iservice.READ_REQUEST_INDEX16_SUBINDEX:
                                 case Isdu.Iservice.WRITE_REQUEST_INDEX16_SUBINDEX:
-                                    currentIsdu.Index = (int)(b);
+                                    currentIsdu.Index = b;
                                     state = parserState.INDEX_SECOND_BYTE;
                                     break;
                             }
@@ -234,7 +234,7 @@ namespace Ellenex.Iolink
                             overheadLen++;
                             // Index is big-endian, e.g. 0x12 then 0x34 gives 0x1234.
                             currentIsdu.Index <<= 8;
-                            currentIsdu.Index += (int)(b);
+                            currentIsdu.Index += b;
 
                             state = parserState.SUBINDEX;
                             break;
@@ -242,7 +242,7 @@ namespace Ellenex.Iolink
                         case parserState.SUBINDEX:
                             currentIsdu.RawData[rawDataPtr++] = b;
                             overheadLen++;
-                            currentIsdu.Subindex = (int)(b);
+                            currentIsdu.Subindex = b;
 
                             switch (currentIsdu.IService)
                             {
@@ -287,7 +287,7 @@ namespace Ellenex.Iolink
                             if (rawDataPtr < currentIsdu.RawData.Length)
                             {
                                 currentIsdu.RawData[rawDataPtr++] = b;
-                                currentIsdu.Chkpdu = (int)b;
+                                currentIsdu.Chkpdu = b;
                                 // The checksum is computed over the first IsduLength bytes of
                                 // RawData, so a corrupted length byte also makes the checksum
                                 // mismatch.

@@ -58,9 +58,9 @@ namespace Ellenex.Iolink
             int localIndex = 1;
 
             // Little-endian, 32 bits: bytes 0x10 0x27 0x00 0x00 give 10000 microseconds.
-            tempTS += (int)bytes[localIndex++];
-            tempTS += (int)bytes[localIndex++] << 8;
-            tempTS += (int)bytes[localIndex++] << 16;
+            tempTS += bytes[localIndex++];
+            tempTS += bytes[localIndex++] << 8;
+            tempTS += bytes[localIndex++] << 16;
             // The top byte is widened to long so values of 0x80 and above stay positive and the
             // full 32-bit range keeps its unsigned meaning.
             tempTS += (long)bytes[localIndex++] << 24;

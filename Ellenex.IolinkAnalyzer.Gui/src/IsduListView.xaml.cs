@@ -80,11 +80,7 @@ namespace Ellenex.IolinkAnalyzer.Gui
 
         public string Chkpdu
         {
-            get
-            {
-                string str = Isdu.Chkpdu.ToString();
-                return str;
-            }
+            get { return Isdu.Chkpdu.ToString(); }
         }
 
         /// <summary>

@@ -297,7 +297,6 @@ namespace Ellenex.HidTerminal
 
         void inPollTaskRun()
         {
-            int sum = 0;
             // One read may return several 64-byte reports at once, so the buffer holds many of
             // them.
             var inBuffer = new byte[10 * 1024]; // Huge input buffer to accommodate debugging windows, which dump batched input occasionally
@@ -331,7 +330,6 @@ namespace Ellenex.HidTerminal
                                 {
                                     _inQueue.Enqueue(inBuffer[64 * reportsProcessed + i]);
                                     Statistics.AddBytesRxBuffer(1);
-                                    sum++;
                                 }
                             }
                         }
