@@ -138,7 +138,7 @@ namespace Ellenex.HidTerminal
                 // A fresh token is needed because stop cancels the previous one and a cancelled
                 // source cannot be reset.
                 _inPollThreadCancellation = new CancellationTokenSource();
-                _inPollThread = new Thread(inPollTaskRun);
+                _inPollThread = new Thread(inPollThreadRun);
                 _inPollThread.Name = "HidTerminal: In Poll Thread";
                 _inPollThread.Start();
 
@@ -295,7 +295,7 @@ namespace Ellenex.HidTerminal
             set { throw new NotSupportedException(); }
         }
 
-        void inPollTaskRun()
+        void inPollThreadRun()
         {
             // One read may return several 64-byte reports at once, so the buffer holds many of
             // them.
